@@ -75,8 +75,9 @@ namespace ggGHKarambaGHA.Tests
         [Fact]
         public void FilePathRules()
         {
-            var unsaved = solve(new ggGHExportKaramba(), null, ("E", true), ("M", frame()));
-            Assert.Equal("GH Document not saved, please do so or define file path", errors(unsaved));
+            foreach (string sPath in new[] { "", mFolder })
+                Assert.Equal("GH Document not saved, please do so or define file path", errors(solve(new ggGHExportKaramba(), null, ("E", true), ("M", frame()), ("F", sPath))));
+            Assert.Empty(Directory.GetFiles(mFolder));
 
             var folder = solve(new ggGHExportKaramba(), "/somewhere/frame.gh", ("E", true), ("M", frame()), ("F", mFolder));
             Assert.Equal("Succeeded", output(folder, 0));

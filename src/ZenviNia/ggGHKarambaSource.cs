@@ -342,7 +342,7 @@ namespace ZenviNia
                         sFilePath = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(ghDocumentFilePath), System.IO.Path.GetFileNameWithoutExtension(ghDocumentFilePath) + ".ifc");
                     }
                     else if (System.IO.Directory.Exists(sFilePath))
-                        sFilePath = System.IO.Path.Combine(sFilePath, System.IO.Path.GetFileNameWithoutExtension(ghDocumentFilePath) + ".ifc");
+                        sFilePath = string.IsNullOrEmpty(ghDocumentFilePath) ? throw new Exception("GH Document not saved, please do so or define file path") : System.IO.Path.Combine(sFilePath, System.IO.Path.GetFileNameWithoutExtension(ghDocumentFilePath) + ".ifc");
                     // The target folder must already exist; it is never created here.
                     string directory = System.IO.Path.GetDirectoryName(sFilePath);
                     if (!System.IO.Directory.Exists(directory))
@@ -449,7 +449,7 @@ namespace ZenviNia
                         sFilePath = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(ghDocumentFilePath), System.IO.Path.GetFileNameWithoutExtension(ghDocumentFilePath) + ".ifc");
                     }
                     else if (System.IO.Directory.Exists(sFilePath))
-                        sFilePath = System.IO.Path.Combine(sFilePath, System.IO.Path.GetFileNameWithoutExtension(ghDocumentFilePath) + ".ifc");
+                        sFilePath = string.IsNullOrEmpty(ghDocumentFilePath) ? throw new Exception("GH Document not saved, please do so or define file path") : System.IO.Path.Combine(sFilePath, System.IO.Path.GetFileNameWithoutExtension(ghDocumentFilePath) + ".ifc");
                     string directory = System.IO.Path.GetDirectoryName(sFilePath);
                     if (!System.IO.Directory.Exists(directory))
                         throw new Exception("Directory not found! " + directory);
@@ -647,7 +647,7 @@ namespace ZenviNia
                 string ss = ggKarambaDetect.CheckKaramba();
                 if (!string.IsNullOrEmpty(ss))
                 {
-                    AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Can't locate Karamba Installation, please contact Alex");
+                    AddRuntimeMessage(GH_RuntimeMessageLevel.Error, ss);
                     return;
                 }
                 string sProfileDescription = "";
