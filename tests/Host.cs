@@ -4,6 +4,8 @@ using System.Reflection;
 using System.Windows.Forms;
 using Grasshopper.Kernel;
 
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace ggGHKarambaGHA.Tests
 {
     /// <summary>
