@@ -72,7 +72,7 @@ namespace ZenviNia
                 {
                     // Assemblies without a GuidAttribute are skipped. When several are returned,
                     // only the first is compared.
-                    var attributesGuid = (assembly.GetCustomAttributes(typeof(System.Runtime.InteropServices.GuidAttribute), true));
+                    var attributesGuid = assembly.GetCustomAttributes(typeof(System.Runtime.InteropServices.GuidAttribute), true);
                     if (attributesGuid != null && attributesGuid.Length > 0)
                     {
                         var attr = (System.Runtime.InteropServices.GuidAttribute)attributesGuid[0];
@@ -123,10 +123,9 @@ namespace ZenviNia
                         if (index > 0)
                             s = s.Substring(0, index);
                     }
-                    KarambaVersion kv = KarambaVersion.unknown;
                     // Names that are not KarambaVersion members, such as "v3_0", fail to parse and
                     // fall through to the file probe.
-                    if (Enum.TryParse<KarambaVersion>("v" + s.Replace('.', '_'), out kv))
+                    if (Enum.TryParse<KarambaVersion>("v" + s.Replace('.', '_'), out KarambaVersion kv))
                         return kv;
                 }
                 // The last probe checks four locations in order: Rhino's Plug-ins\Karamba folder,
