@@ -217,10 +217,10 @@ namespace ZenviNia
                 if (DA.GetData(0, ref bEnabled) && bEnabled)
                 {
                     status = "Failed";
-                    string ss = ggKarambaDetect.CheckKaramba();
-                    if (!string.IsNullOrEmpty(ss))
+                    string error = ggKarambaDetect.CheckKaramba();
+                    if (!string.IsNullOrEmpty(error))
                     {
-                        AddRuntimeMessage(GH_RuntimeMessageLevel.Error, ss);
+                        AddRuntimeMessage(GH_RuntimeMessageLevel.Error, error);
                         return;
                     }
                     AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Must be running Rhino Inside Revit!");
@@ -318,10 +318,10 @@ namespace ZenviNia
             if (DA.GetData(0, ref bEnabled) && bEnabled)
             {
                 status = "Failed";
-                string ss = ggKarambaDetect.CheckKaramba();
-                if (!string.IsNullOrEmpty(ss))
+                string error = ggKarambaDetect.CheckKaramba();
+                if (!string.IsNullOrEmpty(error))
                 {
-                    AddRuntimeMessage(GH_RuntimeMessageLevel.Error, ss);
+                    AddRuntimeMessage(GH_RuntimeMessageLevel.Error, error);
                     return;
                 }
                 DA.GetData(4, ref bZip);
@@ -431,10 +431,10 @@ namespace ZenviNia
             if (DA.GetData(0, ref bEnabled) && bEnabled)
             {
                 status = "Failed";
-                string ss = ggKarambaDetect.CheckKaramba();
-                if (!string.IsNullOrEmpty(ss))
+                string error = ggKarambaDetect.CheckKaramba();
+                if (!string.IsNullOrEmpty(error))
                 {
-                    AddRuntimeMessage(GH_RuntimeMessageLevel.Error, ss);
+                    AddRuntimeMessage(GH_RuntimeMessageLevel.Error, error);
                     return;
                 }
                 bool bCompliant = true;
@@ -513,10 +513,10 @@ namespace ZenviNia
         {
             try
             {
-                string ss = ggKarambaDetect.CheckKaramba();
-                if (!string.IsNullOrEmpty(ss))
+                string error = ggKarambaDetect.CheckKaramba();
+                if (!string.IsNullOrEmpty(error))
                 {
-                    AddRuntimeMessage(GH_RuntimeMessageLevel.Error, ss);
+                    AddRuntimeMessage(GH_RuntimeMessageLevel.Error, error);
                     return;
                 }
                 string path = "";
@@ -581,10 +581,10 @@ namespace ZenviNia
         {
             try
             {
-                string ss = ggKarambaDetect.CheckKaramba();
-                if (!string.IsNullOrEmpty(ss))
+                string error = ggKarambaDetect.CheckKaramba();
+                if (!string.IsNullOrEmpty(error))
                 {
-                    AddRuntimeMessage(GH_RuntimeMessageLevel.Error, ss);
+                    AddRuntimeMessage(GH_RuntimeMessageLevel.Error, error);
                     return;
                 }
                 string path = "";
@@ -643,10 +643,10 @@ namespace ZenviNia
         {
             try
             {
-                string ss = ggKarambaDetect.CheckKaramba();
-                if (!string.IsNullOrEmpty(ss))
+                string error = ggKarambaDetect.CheckKaramba();
+                if (!string.IsNullOrEmpty(error))
                 {
-                    AddRuntimeMessage(GH_RuntimeMessageLevel.Error, ss);
+                    AddRuntimeMessage(GH_RuntimeMessageLevel.Error, error);
                     return;
                 }
                 string sProfileDescription = "";
